@@ -142,7 +142,7 @@ namespace AlneDex.Database.Community.Migration.Companies.Extract
                 Directory.CreateDirectory(outputPath);
             }
 
-            string fullPath = string.Format("{0}\\{1}.txt", outputPath, fileName);
+            string fullPath = string.Format("{0}//{1}.txt", outputPath, fileName);
 
             if (!File.Exists(fullPath))
             {

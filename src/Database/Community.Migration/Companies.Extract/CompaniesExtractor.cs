@@ -1,7 +1,6 @@
 using AlneDex.Entities.Community.BiSupport;
 using AlneDex.Entities.Community.Common;
 using AlneDex.Entities.Community.Companies;
-using AlneDex.Entities.Community.Users;
 using System;
 using System.Collections.Generic;
 using System.Configuration;
@@ -59,7 +58,7 @@ namespace AlneDex.Database.Community.Migration.Companies.Extract
                 if (count >= SIZE_OF_LIST_TO_SERIALIZE)
                 {
                     files++;
-                    using (var stream = File.Create(string.Format("{0}\\Companies{1}", ConfigurationManager.AppSettings["CompaniesDirectory"], files)))
+                    using (var stream = File.Create(string.Format("{0}//Companies{1}", ConfigurationManager.AppSettings["CompaniesDirectory"], files)))
                     {
                         companiesToMigration.SerializeToXml(stream);
                     }
@@ -71,12 +70,21 @@ namespace AlneDex.Database.Community.Migration.Companies.Extract
             if (companiesToMigration.CompanyList.Count() > 0)
             {
                 files++;
-                using (var stream = File.Create(string.Format("{0}\\Companies{1}", ConfigurationManager.AppSettings["CompaniesDirectory"], files)))
+                using (var stream = File.Create(string.Format("{0}//Companies{1}", ConfigurationManager.AppSettings["CompaniesDirectory"], files)))
                 {
                     companiesToMigration.SerializeToXml(stream);
                 }
             }
             tw.WriteLine(string.Format("({0} Companies Extracted) - Finished ({1})", companies.CompanyList.Count, DateTime.Now.Subtract(start)));
+
+            start = DateTime.Now;
+            tw.Write("Extracting Companies Services to file... ");
+            CompaniesToMigration CompaniesServices = GetCompaniesServices();
+            using (var stream = File.Create(string.Format("{0}//{1}", ConfigurationManager.AppSettings["CompaniesServicesDirectory"], "CompaniesServices")))
+            {
+                CompaniesServices.SerializeToXml(stream);
+            }
+            tw.WriteLine(string.Format("({0} Companies Services Extracted) - Finished ({1})", CompaniesServices.CompanyList.Count, DateTime.Now.Subtract(start)));
 
             start = DateTime.Now;
             tw.Write("Extracting Usual Suppliers to file... ");
@@ -109,7 +117,7 @@ namespace AlneDex.Database.Community.Migration.Companies.Extract
                 if (count >= SIZE_OF_LIST_TO_SERIALIZE)
                 {
                     files++;
-                    using (var stream = File.Create(string.Format("{0}\\Interests{1}", ConfigurationManager.AppSettings["InterestsDirectory"], files)))
+                    using (var stream = File.Create(string.Format("{0}//Interests{1}", ConfigurationManager.AppSettings["InterestsDirectory"], files)))
                     {
                         var serializer = new XmlSerializer(typeof(List<InterestsToMigration>));
                         serializer.Serialize(stream, interestsToMigration);
@@ -121,7 +129,7 @@ namespace AlneDex.Database.Community.Migration.Companies.Extract
             if (interestsToMigration.Count() > 0)
             {
                 files++;
-                using (var stream = File.Create(string.Format("{0}\\Interests{1}", ConfigurationManager.AppSettings["InterestsDirectory"], files)))
+                using (var stream = File.Create(string.Format("{0}//Interests{1}", ConfigurationManager.AppSettings["InterestsDirectory"], files)))
                 {
                     var serializer = new XmlSerializer(typeof(List<InterestsToMigration>));
                     serializer.Serialize(stream, interestsToMigration);
@@ -685,7 +693,7 @@ namespace AlneDex.Database.Community.Migration.Companies.Extract
 
         private static string ReadQuery(string fileName)
         {
-            string path = @"Resources\" + fileName;
+            string path = Path.Combine("Resources", fileName);
             string result = "";
             using (StreamReader sr = File.OpenText(path))
             {
