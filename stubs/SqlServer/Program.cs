@@ -133,7 +133,7 @@ namespace SqlServerStandIn
         {
             int headersLength = BitConverter.ToInt32(message, 0);
             string sql = Encoding.Unicode.GetString(message, headersLength, message.Length - headersLength);
-            sql = Regex.Replace(sql, @"\bwith\s*\(\s*(nolock|readuncommitted)\s*\)", " ", RegexOptions.IgnoreCase);
+            sql = Regex.Replace(sql, @"\bwith\s*\(\s*nolock\s*\)", " ", RegexOptions.IgnoreCase);
 
             MemoryStream output = new MemoryStream();
             BinaryWriter w = new BinaryWriter(output);
@@ -143,12 +143,6 @@ namespace SqlServerStandIn
                 cmd.CommandText = sql;
                 using (SqliteDataReader reader = cmd.ExecuteReader())
                 {
-                    if (reader.FieldCount == 0)
-                    {
-                        WriteDone(w, 0x10, reader.RecordsAffected);
-                        return output.ToArray();
-                    }
-
                     List<object[]> rows = new List<object[]>();
                     while (reader.Read())
                     {
@@ -208,27 +202,27 @@ namespace SqlServerStandIn
             return output.ToArray();
         }
 
-        // A column is bigint when all its values are integers, float when some are reals, else nvarchar.
+        // A column is nvarchar when it holds any text (or only NULLs), float when it holds reals, else bigint.
         static byte ColumnType(List<object[]> rows, int column)
         {
-            byte type = 0;
+            bool integers = false, reals = false;
             foreach (object[] row in rows)
             {
                 object value = row[column];
-                if (value is long && type != Float && type != NVarChar)
+                if (value is long)
                 {
-                    type = BigInt;
+                    integers = true;
                 }
-                else if (value is double && type != NVarChar)
+                else if (value is double)
                 {
-                    type = Float;
+                    reals = true;
                 }
-                else if (value != DBNull.Value && !(value is long) && !(value is double))
+                else if (value != DBNull.Value)
                 {
-                    type = NVarChar;
+                    return NVarChar;
                 }
             }
-            return type == 0 ? NVarChar : type;
+            return reals ? Float : integers ? BigInt : NVarChar;
         }
 
         static void WriteValue(BinaryWriter w, byte type, object value)

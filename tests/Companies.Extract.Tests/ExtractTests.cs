@@ -102,8 +102,7 @@ namespace Companies.Extract.Tests
         public void UsualSuppliersAreWrittenWithTheirBuyers()
         {
             Assert.Contains("(2 Usual Suppliers Extracted)", fixture.Run.Output);
-            Assert.Equal(new[] { "101>102", "101>211" }, XElement.Parse(fixture.Run.Read("UsualSuppliers/UsualSuppliers")).Descendants("CompanyUsualSuppliersList")
-                .Where(pair => pair.Element("CompanyBuyer") != null)
+            Assert.Equal(new[] { "101>102", "101>211" }, XElement.Parse(fixture.Run.Read("UsualSuppliers/UsualSuppliers")).Element("CompanyUsualSuppliersList").Elements()
                 .Select(pair => pair.Element("CompanyBuyer").Value + ">" + pair.Element("CompanyUsualSupplier").Value));
         }
 
