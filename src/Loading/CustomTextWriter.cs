@@ -35,6 +35,15 @@ namespace AlneDex.Database.Community.Migration.Companies.Loading
             }
         }
 
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                Close();
+            }
+            base.Dispose(disposing);
+        }
+
         public override void Flush()
         {
             foreach (TextWriter writer in Writers)

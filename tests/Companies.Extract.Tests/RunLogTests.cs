@@ -34,5 +34,20 @@ namespace Companies.Extract.Tests
             Assert.Contains("SqlException", run.Output);
             Assert.DoesNotContain("Successfull", run.Output);
         }
+
+        [Theory]
+        [InlineData("Connection Timeout=30;{0};Database=ecdbqual")]
+        [InlineData("Initial Catalog=ecdbqual; {0}; Connection Timeout=30; User ID=migration")]
+        [InlineData("{0};Database=ecdbqual")]
+        public void TestsTheConnectionWhereverTheTimeoutStandsOrWithoutOne(string connectionString)
+        {
+            using (SqlServerStandIn server = new SqlServerStandIn())
+            {
+                ExtractRun run = new ExtractRun(string.Format(connectionString, server.ConnectionString.Split(';')[0]));
+
+                Assert.Contains("Testing Database Connection... - Successfull", run.Output);
+                Assert.Contains("(4 Companies Extracted)", run.Output);
+            }
+        }
     }
 }

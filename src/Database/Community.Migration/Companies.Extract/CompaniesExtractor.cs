@@ -19,15 +19,19 @@ namespace AlneDex.Database.Community.Migration.Companies.Extract
         private static readonly int SIZE_OF_LIST_TO_SERIALIZE = Convert.ToInt32(ConfigurationManager.AppSettings["NumberElementsToSerialize"]);
         private static void DataAccessBase(TextWriter tw)
         {
-            int index = ConfigurationManager.ConnectionStrings["ecdbqual"].ConnectionString.ToLower().Replace(" ", "").IndexOf("connectiontimeout=");
-            int indexLastEnd = ConfigurationManager.ConnectionStrings["ecdbqual"].ConnectionString.ToLower().Replace(" ", "").LastIndexOf(";", index);
+            int index = ConfigurationManager.ConnectionStrings["ecdbqual"].ConnectionString.ToLower().IndexOf("connection timeout");
+            if (index < 0)
+            {
+                index = ConfigurationManager.ConnectionStrings["ecdbqual"].ConnectionString.Length;
+            }
+            int indexLastEnd = ConfigurationManager.ConnectionStrings["ecdbqual"].ConnectionString.IndexOf(";", index);
             if (indexLastEnd <= 0 || indexLastEnd <= index)
             {
                 indexLastEnd = ConfigurationManager.ConnectionStrings["ecdbqual"].ConnectionString.Length;
             }
             string toRemove = ConfigurationManager.ConnectionStrings["ecdbqual"].ConnectionString.Substring(index, indexLastEnd - index);
 
-            qualConnection.ConnectionString = ConfigurationManager.ConnectionStrings["ecdbqual"].ConnectionString.Replace(toRemove, "");
+            qualConnection.ConnectionString = ConfigurationManager.ConnectionStrings["ecdbqual"].ConnectionString.Remove(index, toRemove.Length);
             tw.Write("Testing Database Connection...");
             qualConnection.Open();
             qualConnection.Dispose();
@@ -221,7 +225,7 @@ namespace AlneDex.Database.Community.Migration.Companies.Extract
                             company.IsActive = false;
                         }
                         company.VAT = Convert.ToString(result.Rows[i]["NIF"]).Length > 0 ? Convert.ToString(result.Rows[i]["NIF"]).TrimEnd() : " ";
-                        if (!string.IsNullOrEmpty(externalId) && Convert.ToInt32(externalId) == 211)
+                        if (!string.IsNullOrWhiteSpace(externalId) && Convert.ToInt32(externalId) == 211)
                         {
                             company.VAT = "503664529";
                         }
