@@ -145,15 +145,15 @@ namespace AlneDex.Database.Community.Migration.Companies.Extract
         private static CompaniesToMigration GetCompanyData()
         {
             string externalId = "";
-            TextWriter nApps = null, dApps=null, tApps=null, pApps = null, countsApps = null, categories = null, sum = null;
+            TextWriter companiesToAnalyze = null, companiesInTblinfentitiesMultipleTimes=null, companiesInTblcrmentregMultipleTimes=null, companiesOnlyInTblcrmentreg = null, companiesCounts = null, categories = null, aceWithIncorrectSumFloWeight = null;
             string path = ConfigurationManager.AppSettings["LogsDirectory"];
-            nApps = new StreamWriter(path + "//Companies Extract - CompaniesToAnalyze.txt");
-            dApps = new StreamWriter(path + "//Companies Extract - CompaniesInTblinfentitiesMultipleTimes.txt");
-            tApps = new StreamWriter(path + "//Companies Extract - CompaniesInTblcrmentregMultipleTimes.txt");
-            pApps = new StreamWriter(path + "//Companies Extract - CompaniesOnlyInTblcrmentreg.txt");
-            countsApps = new StreamWriter(path + "//Companies Extract - CompaniesCounts.txt");
+            companiesToAnalyze = new StreamWriter(path + "//Companies Extract - CompaniesToAnalyze.txt");
+            companiesInTblinfentitiesMultipleTimes = new StreamWriter(path + "//Companies Extract - CompaniesInTblinfentitiesMultipleTimes.txt");
+            companiesInTblcrmentregMultipleTimes = new StreamWriter(path + "//Companies Extract - CompaniesInTblcrmentregMultipleTimes.txt");
+            companiesOnlyInTblcrmentreg = new StreamWriter(path + "//Companies Extract - CompaniesOnlyInTblcrmentreg.txt");
+            companiesCounts = new StreamWriter(path + "//Companies Extract - CompaniesCounts.txt");
             categories = new StreamWriter(path + "//Companies Extract - CategoriesIntblinfentCategLNKMultipleTimes.txt");
-            sum = new StreamWriter(path + "//Companies Extract - ACEWithIncorrectSumFloWeight.txt");
+            aceWithIncorrectSumFloWeight = new StreamWriter(path + "//Companies Extract - ACEWithIncorrectSumFloWeight.txt");
 
             qualConnection.Open();
             SqlCommand cmd1;
@@ -179,7 +179,7 @@ namespace AlneDex.Database.Community.Migration.Companies.Extract
                     totalcompanies = Convert.ToInt32(result1.Rows[i]["companies_count"]);
                 }
             }
-            countsApps.WriteLine("Total Count - " + Convert.ToString(totalcompanies));
+            companiesCounts.WriteLine("Total Count - " + Convert.ToString(totalcompanies));
 
             qualConnection.Open();
             SqlCommand cmd;
@@ -374,17 +374,17 @@ namespace AlneDex.Database.Community.Migration.Companies.Extract
                             if (writeFileHeader1)
                             {
                                 writeFileHeader1 = false;
-                                nApps.WriteLine("LogicalId;externalId;name;vat;tmsCreated;tmsChanged;gidEntidadeRegistadoraId;uniCRMAccountId;");
+                                companiesToAnalyze.WriteLine("LogicalId;externalId;name;vat;tmsCreated;tmsChanged;gidEntidadeRegistadoraId;uniCRMAccountId;");
                             }
-                            nApps.WriteLine(company.LogicalId + ";" + externalId + ";" + name + ";" + nif + ";" + tmsCreated + ";" + tmsChanged + ";" + gidEntidadeRegistadoraId + ";" + uniCRMAccountId + ";");
+                            companiesToAnalyze.WriteLine(company.LogicalId + ";" + externalId + ";" + name + ";" + nif + ";" + tmsCreated + ";" + tmsChanged + ";" + gidEntidadeRegistadoraId + ";" + uniCRMAccountId + ";");
                         }
                     }
 
                 }
             }
-            countsApps.WriteLine("Companies Migrated1 - " + Convert.ToString(migrated1Count));
-            countsApps.WriteLine("Companies Migrated2 - " + Convert.ToString(migrated2Count));
-            countsApps.WriteLine("Companies Migrated3 - " + Convert.ToString(migrated3Count));
+            companiesCounts.WriteLine("Companies Migrated1 - " + Convert.ToString(migrated1Count));
+            companiesCounts.WriteLine("Companies Migrated2 - " + Convert.ToString(migrated2Count));
+            companiesCounts.WriteLine("Companies Migrated3 - " + Convert.ToString(migrated3Count));
             //CompaniesInTblinfentitiesMultipleTimes
             writeFileHeader1 = true;
             qualConnection.Open();
@@ -410,12 +410,12 @@ namespace AlneDex.Database.Community.Migration.Companies.Extract
                 if (writeFileHeader1)
                 {
                     writeFileHeader1 = false;
-                    dApps.WriteLine("LogicalId;externalId;name;vat;tmsCreated;tmsChanged;gidEntidadeRegistadoraId;uniCRMAccountId;");
+                    companiesInTblinfentitiesMultipleTimes.WriteLine("LogicalId;externalId;name;vat;tmsCreated;tmsChanged;gidEntidadeRegistadoraId;uniCRMAccountId;");
                 }
-                dApps.WriteLine(gidEntRegGUID + ";" + externalId + ";" + name + ";" + nif + ";" + tmsCreated + ";" + tmsChanged + ";" + gidEntidadeRegistadoraId + ";" + uniCRMAccountId + ";");
+                companiesInTblinfentitiesMultipleTimes.WriteLine(gidEntRegGUID + ";" + externalId + ";" + name + ";" + nif + ";" + tmsCreated + ";" + tmsChanged + ";" + gidEntidadeRegistadoraId + ";" + uniCRMAccountId + ";");
                 multipleGuidCount++;
             }
-            countsApps.WriteLine("Companies in Infentities Multiple Times (GUID) - " + Convert.ToString(multipleGuidCount));
+            companiesCounts.WriteLine("Companies in Infentities Multiple Times (GUID) - " + Convert.ToString(multipleGuidCount));
 
             //CompaniesInTblcrmentregMultipleTimes
             writeFileHeader1 = true;
@@ -442,12 +442,12 @@ namespace AlneDex.Database.Community.Migration.Companies.Extract
                 if (writeFileHeader1)
                 {
                     writeFileHeader1 = false;
-                    tApps.WriteLine("LogicalId;externalId;name;vat;tmsCreated;tmsChanged;gidEntidadeRegistadoraId;uniCRMAccountId;");
+                    companiesInTblcrmentregMultipleTimes.WriteLine("LogicalId;externalId;name;vat;tmsCreated;tmsChanged;gidEntidadeRegistadoraId;uniCRMAccountId;");
                 }
-                tApps.WriteLine(gidEntRegGUID + ";" + externalId + ";" + name + ";" + nif + ";" + tmsCreated + ";" + tmsChanged + ";" + gidEntidadeRegistadoraId + ";" + uniCRMAccountId + ";");
+                companiesInTblcrmentregMultipleTimes.WriteLine(gidEntRegGUID + ";" + externalId + ";" + name + ";" + nif + ";" + tmsCreated + ";" + tmsChanged + ";" + gidEntidadeRegistadoraId + ";" + uniCRMAccountId + ";");
                 multipleVatCount++;
             }
-            countsApps.WriteLine("Companies in tblcrmentreg Multiple Times (VAT) - " + Convert.ToString(multipleVatCount));
+            companiesCounts.WriteLine("Companies in tblcrmentreg Multiple Times (VAT) - " + Convert.ToString(multipleVatCount));
 
             //OnlyInTblcrmentreg
             writeFileHeader1 = true;
@@ -472,12 +472,12 @@ namespace AlneDex.Database.Community.Migration.Companies.Extract
                 if (writeFileHeader1)
                 {
                     writeFileHeader1 = false;
-                    pApps.WriteLine("LogicalId;name;vat;tmsCreated;tmsChanged;externalId;");
+                    companiesOnlyInTblcrmentreg.WriteLine("LogicalId;name;vat;tmsCreated;tmsChanged;externalId;");
                 }
-                pApps.WriteLine(gidEntRegGUID + ";" + name + ";" + nif + ";" + tmsCreated + ";" + tmsChanged + ";" + externalId + ";");
+                companiesOnlyInTblcrmentreg.WriteLine(gidEntRegGUID + ";" + name + ";" + nif + ";" + tmsCreated + ";" + tmsChanged + ";" + externalId + ";");
                 onlyCrmentregCount++;
             }
-            countsApps.WriteLine("Companies Only tblcrmentreg - " + Convert.ToString(onlyCrmentregCount));
+            companiesCounts.WriteLine("Companies Only tblcrmentreg - " + Convert.ToString(onlyCrmentregCount));
 
             //CategoriesInTblinfentCategLNKMultipleTimes
 
@@ -527,21 +527,21 @@ namespace AlneDex.Database.Community.Migration.Companies.Extract
                 if (writeFileHeader1)
                 {
                     writeFileHeader1 = false;
-                    sum.WriteLine("lngEntityId;gidEntAderenteId;strEntName;strEntNIF;floWeightSum");
+                    aceWithIncorrectSumFloWeight.WriteLine("lngEntityId;gidEntAderenteId;strEntName;strEntNIF;floWeightSum");
                 }
-                sum.WriteLine(externalId + ";" + ExternalIdMember + ";" + name + ";" + nif+ ";" + floWeightSum + ";");
+                aceWithIncorrectSumFloWeight.WriteLine(externalId + ";" + ExternalIdMember + ";" + name + ";" + nif+ ";" + floWeightSum + ";");
             }
 
-            countsApps.WriteLine("Finished - " + Convert.ToString(DateTime.UtcNow));
+            companiesCounts.WriteLine("Finished - " + Convert.ToString(DateTime.UtcNow));
 
 
-            nApps.Close();
-            dApps.Close();
-            tApps.Close();
-            pApps.Close();
-            countsApps.Close();
+            companiesToAnalyze.Close();
+            companiesInTblinfentitiesMultipleTimes.Close();
+            companiesInTblcrmentregMultipleTimes.Close();
+            companiesOnlyInTblcrmentreg.Close();
+            companiesCounts.Close();
             categories.Close();
-            sum.Close();
+            aceWithIncorrectSumFloWeight.Close();
 
             return companies;
         }
