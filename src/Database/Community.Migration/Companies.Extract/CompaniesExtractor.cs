@@ -156,14 +156,14 @@ namespace AlneDex.Database.Community.Migration.Companies.Extract
             aceWithIncorrectSumFloWeight = new StreamWriter(path + "//Companies Extract - ACEWithIncorrectSumFloWeight.txt");
 
             qualConnection.Open();
-            SqlCommand cmd1;
-            DataTable result1;
-            SqlDataAdapter data1;
-            cmd1 = qualConnection.CreateCommand();
-            cmd1.CommandText = "select count(*) as companies_count from tblcrmentreg crm  with(nolock)  where crm.bytState != 0";
-            result1 = new DataTable();
-            data1 = new SqlDataAdapter(cmd1);
-            data1.Fill(result1);
+            SqlCommand countCmd;
+            DataTable countResult;
+            SqlDataAdapter countData;
+            countCmd = qualConnection.CreateCommand();
+            countCmd.CommandText = "select count(*) as companies_count from tblcrmentreg crm  with(nolock)  where crm.bytState != 0";
+            countResult = new DataTable();
+            countData = new SqlDataAdapter(countCmd);
+            countData.Fill(countResult);
             qualConnection.Close();
             int totalcompanies = 0;
             int migrated1Count = 0;
@@ -172,11 +172,11 @@ namespace AlneDex.Database.Community.Migration.Companies.Extract
             int multipleGuidCount = 0;
             int multipleVatCount = 0;
             int onlyCrmentregCount = 0;
-            for (int i = 0; i < result1.Rows.Count; i++)
+            for (int i = 0; i < countResult.Rows.Count; i++)
             {
-                if (result1.Rows[i]["companies_count"] != null)
+                if (countResult.Rows[i]["companies_count"] != null)
                 {
-                    totalcompanies = Convert.ToInt32(result1.Rows[i]["companies_count"]);
+                    totalcompanies = Convert.ToInt32(countResult.Rows[i]["companies_count"]);
                 }
             }
             companiesCounts.WriteLine("Total Count - " + Convert.ToString(totalcompanies));
@@ -199,7 +199,7 @@ namespace AlneDex.Database.Community.Migration.Companies.Extract
             CompaniesToMigration companies = new CompaniesToMigration();
             companies.CompanyList = new Fenlalio.CommonLibrary.Entities.EntityList<Company>();
             Company company = new Company();
-            bool writeFileHeader1 = true;
+            bool writeFileHeader = true;
             for (int i = 0; i < result.Rows.Count; i++)
             {
                 
@@ -371,9 +371,9 @@ namespace AlneDex.Database.Community.Migration.Companies.Extract
                             )
                         {
                             externalId = Convert.ToString(result.Rows[i]["lngEntityId"]);
-                            if (writeFileHeader1)
+                            if (writeFileHeader)
                             {
-                                writeFileHeader1 = false;
+                                writeFileHeader = false;
                                 companiesToAnalyze.WriteLine("LogicalId;externalId;name;vat;tmsCreated;tmsChanged;gidEntidadeRegistadoraId;uniCRMAccountId;");
                             }
                             companiesToAnalyze.WriteLine(company.LogicalId + ";" + externalId + ";" + name + ";" + nif + ";" + tmsCreated + ";" + tmsChanged + ";" + gidEntidadeRegistadoraId + ";" + uniCRMAccountId + ";");
@@ -386,7 +386,7 @@ namespace AlneDex.Database.Community.Migration.Companies.Extract
             companiesCounts.WriteLine("Companies Migrated2 - " + Convert.ToString(migrated2Count));
             companiesCounts.WriteLine("Companies Migrated3 - " + Convert.ToString(migrated3Count));
             //CompaniesInTblinfentitiesMultipleTimes
-            writeFileHeader1 = true;
+            writeFileHeader = true;
             qualConnection.Open();
             cmd = qualConnection.CreateCommand();
             cmd.CommandText = ReadQuery("companiesInTblinfentitiesMultipleTimes.txt");
@@ -407,9 +407,9 @@ namespace AlneDex.Database.Community.Migration.Companies.Extract
                 string gidEntRegGUID = Convert.ToString(result.Rows[i]["gidEntRegGUID"]).Length > 0 ? Convert.ToString(result.Rows[i]["gidEntRegGUID"]) : " ";
                 gidEntRegGUID = gidEntRegGUID.Replace("{", "").Replace("}", "");
                 externalId = Convert.ToString(result.Rows[i]["lngEntityId"]).Length > 0 ? Convert.ToString(result.Rows[i]["lngEntityId"]) : " ";
-                if (writeFileHeader1)
+                if (writeFileHeader)
                 {
-                    writeFileHeader1 = false;
+                    writeFileHeader = false;
                     companiesInTblinfentitiesMultipleTimes.WriteLine("LogicalId;externalId;name;vat;tmsCreated;tmsChanged;gidEntidadeRegistadoraId;uniCRMAccountId;");
                 }
                 companiesInTblinfentitiesMultipleTimes.WriteLine(gidEntRegGUID + ";" + externalId + ";" + name + ";" + nif + ";" + tmsCreated + ";" + tmsChanged + ";" + gidEntidadeRegistadoraId + ";" + uniCRMAccountId + ";");
@@ -418,7 +418,7 @@ namespace AlneDex.Database.Community.Migration.Companies.Extract
             companiesCounts.WriteLine("Companies in Infentities Multiple Times (GUID) - " + Convert.ToString(multipleGuidCount));
 
             //CompaniesInTblcrmentregMultipleTimes
-            writeFileHeader1 = true;
+            writeFileHeader = true;
             qualConnection.Open();
             cmd = qualConnection.CreateCommand();
             cmd.CommandText = ReadQuery("companiesInTblcrmentregMultipleTimes.txt");
@@ -439,9 +439,9 @@ namespace AlneDex.Database.Community.Migration.Companies.Extract
                 string gidEntRegGUID = Convert.ToString(result.Rows[i]["gidEntRegGUID"]).Length > 0 ? Convert.ToString(result.Rows[i]["gidEntRegGUID"]) : " ";
                 gidEntRegGUID = gidEntRegGUID.Replace("{", "").Replace("}", "");
                 externalId = Convert.ToString(result.Rows[i]["lngEntityId"]).Length > 0 ? Convert.ToString(result.Rows[i]["lngEntityId"]) : " ";
-                if (writeFileHeader1)
+                if (writeFileHeader)
                 {
-                    writeFileHeader1 = false;
+                    writeFileHeader = false;
                     companiesInTblcrmentregMultipleTimes.WriteLine("LogicalId;externalId;name;vat;tmsCreated;tmsChanged;gidEntidadeRegistadoraId;uniCRMAccountId;");
                 }
                 companiesInTblcrmentregMultipleTimes.WriteLine(gidEntRegGUID + ";" + externalId + ";" + name + ";" + nif + ";" + tmsCreated + ";" + tmsChanged + ";" + gidEntidadeRegistadoraId + ";" + uniCRMAccountId + ";");
@@ -450,7 +450,7 @@ namespace AlneDex.Database.Community.Migration.Companies.Extract
             companiesCounts.WriteLine("Companies in tblcrmentreg Multiple Times (VAT) - " + Convert.ToString(multipleVatCount));
 
             //OnlyInTblcrmentreg
-            writeFileHeader1 = true;
+            writeFileHeader = true;
             qualConnection.Open();
             cmd = qualConnection.CreateCommand();
             cmd.CommandText = ReadQuery("companiesOnlyInTblcrmentreg.txt");
@@ -469,9 +469,9 @@ namespace AlneDex.Database.Community.Migration.Companies.Extract
                 string gidEntRegGUID = Convert.ToString(result.Rows[i]["gidEntRegGUID"]).Length > 0 ? Convert.ToString(result.Rows[i]["gidEntRegGUID"]) : " ";
                 gidEntRegGUID = gidEntRegGUID.Replace("{", "").Replace("}", "");
                 externalId = Convert.ToString(result.Rows[i]["lngEntityId"]).Length > 0 ? Convert.ToString(result.Rows[i]["lngEntityId"]) : " ";
-                if (writeFileHeader1)
+                if (writeFileHeader)
                 {
-                    writeFileHeader1 = false;
+                    writeFileHeader = false;
                     companiesOnlyInTblcrmentreg.WriteLine("LogicalId;name;vat;tmsCreated;tmsChanged;externalId;");
                 }
                 companiesOnlyInTblcrmentreg.WriteLine(gidEntRegGUID + ";" + name + ";" + nif + ";" + tmsCreated + ";" + tmsChanged + ";" + externalId + ";");
@@ -481,7 +481,7 @@ namespace AlneDex.Database.Community.Migration.Companies.Extract
 
             //CategoriesInTblinfentCategLNKMultipleTimes
 
-            writeFileHeader1 = true;
+            writeFileHeader = true;
             qualConnection.Open();
             cmd = qualConnection.CreateCommand();
             cmd.CommandText = ReadQuery("categoriesIntblinfentCategLNKMultipleTimes.txt");
@@ -497,9 +497,9 @@ namespace AlneDex.Database.Community.Migration.Companies.Extract
                 string strCategoryId = Convert.ToString(result.Rows[i]["strCategoryId"]).Length > 0 ? Convert.ToString(result.Rows[i]["strCategoryId"]) : " ";
                 string stampmodif = Convert.ToString(result.Rows[i]["stampmodif"]).Length > 0 ? Convert.ToString(result.Rows[i]["stampmodif"]) : " ";
 
-                if (writeFileHeader1)
+                if (writeFileHeader)
                 {
-                    writeFileHeader1 = false;
+                    writeFileHeader = false;
                     categories.WriteLine("lngEntityId;strCategoryId;stampmodif;");
                 }
                 categories.WriteLine(externalId + ";" + strCategoryId + ";" + stampmodif + ";");
@@ -507,7 +507,7 @@ namespace AlneDex.Database.Community.Migration.Companies.Extract
 
             //ACEWithIncorrectSumFloWeight
 
-            writeFileHeader1 = true;
+            writeFileHeader = true;
             qualConnection.Open();
             cmd = qualConnection.CreateCommand();
             cmd.CommandText = ReadQuery("aceWithIncorrectSumFloWeight.txt");
@@ -524,9 +524,9 @@ namespace AlneDex.Database.Community.Migration.Companies.Extract
                 string name = Convert.ToString(result.Rows[i]["strEntName"]).Length > 0 ? Convert.ToString(result.Rows[i]["strEntName"]) : " ";
                 string nif = Convert.ToString(result.Rows[i]["strEntNIF"]).Length > 0 ? Convert.ToString(result.Rows[i]["strEntNIF"]) : " ";
                 string floWeightSum = Convert.ToString(result.Rows[i]["floWeightSum"]).Length > 0 ? Convert.ToString(result.Rows[i]["floWeightSum"]) : " ";
-                if (writeFileHeader1)
+                if (writeFileHeader)
                 {
-                    writeFileHeader1 = false;
+                    writeFileHeader = false;
                     aceWithIncorrectSumFloWeight.WriteLine("lngEntityId;gidEntAderenteId;strEntName;strEntNIF;floWeightSum");
                 }
                 aceWithIncorrectSumFloWeight.WriteLine(externalId + ";" + ExternalIdMember + ";" + name + ";" + nif+ ";" + floWeightSum + ";");
